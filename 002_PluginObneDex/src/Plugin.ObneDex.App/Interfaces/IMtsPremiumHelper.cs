@@ -1,0 +1,9 @@
+using Plugin.ObneDex.App.Models;
+
+namespace Plugin.ObneDex.App.Interfaces
+{
+    public interface IMtsPremiumHelper
+    {
+        void AddPreference(AddedDiscountInformation value);
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Plugin.ObneDex.App
+{
+    public interface IMtsPremiumSendOrderInformation
+    {
+        void AddToQueue(Guid mainOrderId, Guid[] childOrders, Guid? mtsPremiumId = null);
+        void Start();
+        void Stop();
+    }
+}

@@ -1,0 +1,49 @@
+using Clients.ObneDex.Models;
+
+using Plugin.ObneDex.App.Extensions;
+
+using System.IO;
+using System.Reflection;
+
+namespace Plugin.ObneDex.App.Helpers
+{
+    internal static class ObmenoConfigHelper
+    {
+        private const string BaseConfigFileName = "base.obnedex_config.xml";
+        private const string ObmenoConfigFileName = "obmeno_config.xml";
+
+        public static ObmenoConfig Load()
+        {
+            var obmenoMonitoringConfigPath = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), ObmenoConfigFileName);
+
+            ObmenoConfig config = ObmenoConfig.Default;
+
+            if (File.Exists(obmenoMonitoringConfigPath))
+            {
+                return File.ReadAllText(obmenoMonitoringConfigPath).FromXml<ObmenoConfig>();
+            }
+            else
+            {
+                obmenoMonitoringConfigPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), BaseConfigFileName);
+
+                if (File.Exists(obmenoMonitoringConfigPath))
+                {
+                    config = File.ReadAllText(obmenoMonitoringConfigPath).FromXml<ObmenoConfig>();
+
+                    Save(config);
+
+                    return config;
+                }
+                
+                Save(config);
+
+                return config;
+            }
+        }
+
+        public static void Save(ObmenoConfig config)
+        {
+            File.WriteAllText(Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), ObmenoConfigFileName), config.ToXml());
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Plugin.ObneDex.App.Models
+{
+    public class OrderExternalData<T>
+    {
+        [JsonProperty("data")]
+        public T Data { get; set; }
+    }
+}
