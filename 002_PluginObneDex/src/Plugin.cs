@@ -38,8 +38,8 @@ namespace Plugin.ObneDex
             InitializeUiDispatcher();
 
             //Нужно для плагина на процессинг оплат
-            subscriptions.Push(MtsPremiumDiscountPaymentProcessor.Register());
-            subscriptions.Push(MtsPremiumGiftPaymentProcessor.Register());
+            subscriptions.Push(ObneDexDiscountPaymentProcessor.Register());
+            subscriptions.Push(ObneDexGiftPaymentProcessor.Register());
 
             //Основной функционал плагина
             subscriptions.Push(new AddButtonToMenuPlugins());

@@ -4,6 +4,6 @@ namespace Plugin.ObneDex.App.Interfaces
 {
     public interface IMtsPremiumNotificationService
     {
-        void ShowPreferenceNotify(MtsPremiumNotification value);
+        void ShowPreferenceNotify(ObneDexNotification value);
     }
 }

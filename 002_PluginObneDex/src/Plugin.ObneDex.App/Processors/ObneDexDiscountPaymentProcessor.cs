@@ -13,8 +13,8 @@ namespace Plugin.ObneDex.App.Processors
 {
     internal class ObneDexDiscountPaymentProcessor : MarshalByRefObject, IPaymentProcessor
     {
-        public string PaymentSystemKey => "obnedex_discount";
-        public string PaymentSystemName => "obnedex discount";
+        public string PaymentSystemKey => Consts.MtsPremiumDiscountSystemKey;
+        public string PaymentSystemName => Consts.MtsPremiumDiscountSystemName;
 
         public override object InitializeLifetimeService()
         {

@@ -11,7 +11,7 @@ using System.Windows;
 
 namespace Plugin.ObneDex.App.Services
 {
-    public class ObneDexNotificationService : IObneDexNotificationService
+    public class ObneDexNotificationService : IMtsPremiumNotificationService
     {
         public void ShowPreferenceNotify(ObneDexNotification value)
         {

@@ -18,14 +18,14 @@ namespace Plugin.ObneDex.App.Workers
 
         public IMtsConfig GetMtsConfig()
         {
-            return PluginContext.AppCache.GetOrAdd(_mtsConfigCacheKey, () => MtsConfigHelper.Load(), DateTimeOffset.Now.AddMinutes(30));
+            return PluginContext.AppCache.GetOrAdd(_mtsConfigCacheKey, () => ObmenoConfigHelper.Load(), DateTimeOffset.Now.AddMinutes(30));
         }
 
         public bool Save(MtsConfig config)
         {
             try
             {
-                MtsConfigHelper.Save(config);
+                ObmenoConfigHelper.Save(config);
 
                 PluginContext.AppCache.Remove(_mtsConfigCacheKey);
                 PluginContext.AppCache.Add(_mtsConfigCacheKey, config, DateTimeOffset.Now.AddMinutes(30));

@@ -121,13 +121,13 @@ namespace Plugin.ObneDex.App.Workers
         {
             var activeDiscounts = PluginContext.Operations.GetDiscountTypes().Where(q => q.IsActive).ToList();
 
-            var differnces = Plugin.Extension.Consts.NameDiscounts.Select(s => s.Value).Where(q => !activeDiscounts.Select(s => s.Name.ToLower()).Contains(q.ToLower())).ToArray();
+            var differnces = Consts.NameDiscounts.Select(s => s.Value).Where(q => !activeDiscounts.Select(s => s.Name.ToLower()).Contains(q.ToLower())).ToArray();
 
             var data = new DiagnosticDto()
             {
                 Id = 3,
                 Name = "Настройки акций в iikoOffice",
-                IsError = differnces?.Length == Plugin.Extension.Consts.NameDiscounts.Count,
+                IsError = differnces?.Length == Consts.NameDiscounts.Count,
                 Description = (differnces?.Any() ?? false) ? $"Скидки: {string.Join(",", differnces)}, не найдены или не активны" : string.Empty
             };
             this.AddInformation(data);

@@ -25,8 +25,8 @@ namespace Plugin.ObneDex.App.DependencyInjection.Modules
             Bind<INotificationService>().ToMethod(context => Resto.Front.Api.PluginContext.Notifications); // Сервис оповещений
             Bind<IPluginIntegrationService>().ToMethod(context => Resto.Front.Api.PluginContext.Integration); // Сервис интеграции плагинов
 
-            Bind<IMtsPremiumHelper>().To<MtsPremiumHelper>().InSingletonScope();
-            Bind<IMtsPremiumNotificationService>().To<MtsPremiumNotificationService>().InSingletonScope();
+            Bind<IMtsPremiumHelper>().To<ObneDexHelper>().InSingletonScope();
+            Bind<IMtsPremiumNotificationService>().To<ObneDexNotificationService>().InSingletonScope();
 
             Bind<IMtsPremiumSendOrderInformation>().To<MtsPremiumSendOrderInformation>().InSingletonScope();
 

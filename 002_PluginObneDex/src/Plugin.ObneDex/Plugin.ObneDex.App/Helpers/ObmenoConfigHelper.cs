@@ -1,4 +1,4 @@
-using Clients.ObneDex.Models;
+using Clients.MtsPremium.Models;
 
 using Plugin.ObneDex.App.Extensions;
 
@@ -12,15 +12,15 @@ namespace Plugin.ObneDex.App.Helpers
         private const string BaseConfigFileName = "base.obnedex_config.xml";
         private const string ObmenoConfigFileName = "obmeno_config.xml";
 
-        public static ObmenoConfig Load()
+        public static MtsConfig Load()
         {
             var obmenoMonitoringConfigPath = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), ObmenoConfigFileName);
 
-            ObmenoConfig config = ObmenoConfig.Default;
+            MtsConfig config = MtsConfig.Default;
 
             if (File.Exists(obmenoMonitoringConfigPath))
             {
-                return File.ReadAllText(obmenoMonitoringConfigPath).FromXml<ObmenoConfig>();
+                return File.ReadAllText(obmenoMonitoringConfigPath).FromXml<MtsConfig>();
             }
             else
             {
@@ -28,7 +28,7 @@ namespace Plugin.ObneDex.App.Helpers
 
                 if (File.Exists(obmenoMonitoringConfigPath))
                 {
-                    config = File.ReadAllText(obmenoMonitoringConfigPath).FromXml<ObmenoConfig>();
+                    config = File.ReadAllText(obmenoMonitoringConfigPath).FromXml<MtsConfig>();
 
                     Save(config);
 
@@ -41,7 +41,7 @@ namespace Plugin.ObneDex.App.Helpers
             }
         }
 
-        public static void Save(ObmenoConfig config)
+        public static void Save(MtsConfig config)
         {
             File.WriteAllText(Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), ObmenoConfigFileName), config.ToXml());
         }

@@ -36,8 +36,8 @@ namespace Plugin.ObneDex.App.Processors
             return null;
         }
 
-        public string PaymentSystemKey => "obnedex_gift";
-        public string PaymentSystemName => "obnedex gift";
+        public string PaymentSystemKey => Consts.MtsPremiumGiftSystemKey;
+        public string PaymentSystemName => Consts.MtsPremiumGiftSystemName;
 
         public void CollectData(Guid orderId, Guid paymentTypeId, Resto.Front.Api.Data.Security.IUser cashier, IReceiptPrinter printer, Resto.Front.Api.UI.IViewManager viewManager, IPaymentDataContext context)
         {

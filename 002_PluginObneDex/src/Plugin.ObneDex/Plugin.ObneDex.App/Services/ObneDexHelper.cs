@@ -1,10 +1,9 @@
-using Clients.ObneDex.Interfaces;
+using Clients.MtsPremium.Interfaces;
 
 using Ninject;
 
 using Plugin.Extension;
 using Plugin.ObneDex.App.Extensions.Order;
-using Plugin.ObneDex.App.Handlers.ObmenoPrefences;
 using Plugin.ObneDex.App.Helpers;
 using Plugin.ObneDex.App.Interfaces;
 using Plugin.ObneDex.App.Models;
@@ -18,22 +17,22 @@ using System.Linq;
 
 namespace Plugin.ObneDex.App.Services
 {
-    public class ObneDexHelper : IObneDexHelper
+    public class ObneDexHelper : IMtsPremiumHelper
     {
         private IPremiumClient _client;
-        private readonly IObneDexNotificationService _notification;
-        private IObmenoConfig _config;
+        private readonly IMtsPremiumNotificationService _notification;
+        private IMtsConfig _config;
 
         public ObneDexHelper(IPremiumClient client,
-                                IObneDexNotificationService notification,
+                                IMtsPremiumNotificationService notification,
                                 IConfigurationService configurationService)
 
         {
             _client = client;
             _notification = notification;
-            _config = configurationService.GetObmenoConfig();
+            _config = configurationService.GetMtsConfig();
 
-            configurationService.ObmenoConfigObserver.Subscribe(config =>
+            configurationService.MtsConfigObserver.Subscribe(config =>
                                 {
                                     _config = config;
                                     _client = PluginContext.Kernel.Get<IPremiumClient>();
@@ -47,7 +46,7 @@ namespace Plugin.ObneDex.App.Services
 
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
-                if (response.Data.Status == Clients.ObneDex.Enum.PremiumStatus.NotActive)
+                if (response.Data.Status == Clients.MtsPremium.Enum.PremiumStatus.NotActive)
                 {
                     _notification.ShowPreferenceNotify(new ObneDexNotification()
                     {
@@ -59,7 +58,7 @@ namespace Plugin.ObneDex.App.Services
                 {
                     try
                     {
-                        var obneDexDiscountInformation = new ObneDexDiscountInformation()
+                        var obneDexDiscountInformation = new MtsPremiumDiscountInformation()
                         {
                             ParentOrderId = value.Order.Id,
                             PremiumStatus = response.Data.Properties
@@ -107,8 +106,8 @@ namespace Plugin.ObneDex.App.Services
                             obneDexDiscountInformation.Type = PerfomanceType.DiscountPosition;
                         }
 
-                        value.Order.TrySetExternalData("ObneDexPlugin", obneDexDiscountInformation, value.OperationService);
-                        PluginContext.ObneDexPreference.AddToQueue(value.Order.Id, null, obneDexDiscountInformation.PremiumStatus.Guid);
+                        value.Order.TrySetExternalData("MtsPremiumPlugin", obneDexDiscountInformation, value.OperationService);
+                        PluginContext.MtsPremiumPreference.AddToQueue(value.Order.Id, null, obneDexDiscountInformation.PremiumStatus.Guid);
 
                         _notification.ShowPreferenceNotify(new ObneDexNotification()
                         {

@@ -1,5 +1,6 @@
 using Plugin.ObneDex.App.Wpf.View;
 
+using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.UI;
 

@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reactive.Disposables;
 using Resto.Front.Api.Data.Payments;
-using Resto.Front.Api.Editors.Stubs;
 using Plugin.ObneDex.App.Extensions.Order;
 
 namespace Plugin.ObneDex.App.Handlers.IikoIntegration
@@ -179,7 +178,7 @@ namespace Plugin.ObneDex.App.Handlers.IikoIntegration
                     }
                 }
 
-                _notification.ShowPreferenceNotify(new MtsPremiumNotification()
+                _notification.ShowPreferenceNotify(new ObneDexNotification()
                     {IsSuccess = false, Message = "Не удалось найти ни одной доступной акции"});
             }
             catch (Exception e)

@@ -1,4 +1,4 @@
-using Clients.ObneDex.ResponceContent;
+using Clients.MtsPremium.ResponceContent;
 
 using Plugin.ObneDex.App.Helpers;
 
@@ -6,7 +6,7 @@ using System;
 
 namespace Plugin.ObneDex.App.Models
 {
-    public class ObneDexDiscountInformation
+    public class MtsPremiumDiscountInformation
     {
         public PremiumStatusProperties PremiumStatus { get; set; }
 

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 
 namespace Plugin.ObneDex.App.Models
 {
-    public class ObneDexSendOrderStatus
+    public class MtsPremiumSendOrderStatus
     {
         public Guid ParentOrder { get; set; }
-        public Guid? ObneDexId { get; set; }
-        public List<ObneDexSendOrderStatusChildOrders> ChildOrders { get; set; }
+        public Guid? MtsPremiumId { get; set; }
+        public List<MtsPremiumSendOrderStatusChildOrders> ChildOrders { get; set; }
         public bool IsSendPreference { get; set; }
     }
 
-    public class ObneDexSendOrderStatusChildOrders
+    public class MtsPremiumSendOrderStatusChildOrders
     {
         public Guid ChildOrderId { get; set; }
         public bool IsOrderBill { get; set; }

@@ -1,0 +1,7 @@
+namespace Clients.MtsPremium.ResponceContent
+{
+    public class LocationDataContent
+    {
+        public string Address { get; set; }
+    }
+}
