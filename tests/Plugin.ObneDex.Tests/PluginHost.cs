@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Clients.MtsPremium.Models;
+using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using MtsPremium.Server;
 using Plugin.Extension;
 using Plugin.ObneDex.App.Extensions;
@@ -56,6 +59,8 @@ namespace Plugin.ObneDex.Tests
             File.WriteAllText(Path.Combine(ConfigsDirectory, "obmeno_config.xml"),
                 new MtsConfig { AuthorizationToken = Token, LocationId = LocationId, ServiceUrl = Server.Address }.ToXml());
 
+            // A new iikoFront process: a new static cache, logger and container
+            CachingService.DefaultCacheProvider = new Lazy<ICacheProvider>(() => new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
             Log.Logger = new LoggerConfiguration().WriteTo.IikoSink().CreateLogger();
             PluginContext.ResetModule();
             if (startPlugin)
