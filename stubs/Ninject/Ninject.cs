@@ -10,11 +10,9 @@ namespace Ninject.Infrastructure.Disposal
 {
     public abstract class DisposableObject : IDisposable
     {
-        public bool IsDisposed { get; private set; }
-
+        /// <summary>A module holds no resources here: there is nothing to release.</summary>
         public virtual void Dispose()
         {
-            IsDisposed = true;
         }
     }
 }

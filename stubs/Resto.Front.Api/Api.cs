@@ -55,7 +55,6 @@ namespace Resto.Front.Api
     public interface IPaymentProcessor
     {
         string PaymentSystemKey { get; }
-        string PaymentSystemName { get; }
     }
 
     public interface IPluginIntegrationService
