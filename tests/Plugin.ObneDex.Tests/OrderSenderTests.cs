@@ -90,5 +90,45 @@ namespace Plugin.ObneDex.Tests
                 Assert.Equal(100, preference.Size);
             }
         }
+
+        [Fact]
+        public void EachOfSeveralSplitOrdersIsSentOnce()
+        {
+            using (var plugin = new PluginHost())
+            {
+                var lastChildren = Enumerable.Range(0, 4).Select(n =>
+                {
+                    var order = n == 0 ? plugin.Order : new Order { Number = 2 + n };
+                    if (n > 0)
+                    {
+                        order.Items.AddRange(plugin.Order.Items);
+                        plugin.Host.Orders.Add(order);
+                    }
+                    plugin.Host.ScanBarcode(order, plugin.PremiumLink);
+                    var children = plugin.Host.SplitByCashRegisters(order);
+                    var session = plugin.Host.CreateEditSession();
+                    foreach (var child in children)
+                    {
+                        session.AddExternalPaymentItem(10, false, null, null, plugin.DiscountPayment, child);
+                    }
+                    plugin.Host.SubmitChanges(plugin.Host.CurrentUser, session);
+                    foreach (var child in children)
+                    {
+                        plugin.Host.CloseOrder(child);
+                        Thread.Sleep(20);
+                    }
+                    return children.Last().Id;
+                }).ToList();
+                PluginContext.Initialize();
+
+                for (var i = 0; i < 50 && plugin.Server.History.Count < lastChildren.Count; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                PluginContext.MtsPremiumPreference.Stop();
+
+                Assert.Equal(lastChildren.OrderBy(id => id), plugin.Server.History.Select(h => h.OrderId).OrderBy(id => id));
+            }
+        }
     }
 }

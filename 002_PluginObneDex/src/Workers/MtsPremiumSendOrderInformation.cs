@@ -271,17 +271,24 @@ namespace Plugin.ObneDex.App.Workers
         {
             while (!cancellationToken.IsCancellationRequested)
             {
-                _ordersList.AsParallel().WithDegreeOfParallelism(2).WithCancellation(cancellationToken).ForAll(item =>
+                try
                 {
-                    if (item.ChildOrders != null)
+                    _ordersList.ToList().AsParallel().WithDegreeOfParallelism(2).WithCancellation(cancellationToken).ForAll(item =>
                     {
-                        if (item.ChildOrders.Where(q => q.IsOrderBill).ToList().Count == item.ChildOrders.Count)
+                        if (item.ChildOrders != null)
                         {
-                            Log.Information("{@item}", item);
-                            SendSplitOrderInformation(item);
+                            if (item.ChildOrders.Where(q => q.IsOrderBill).ToList().Count == item.ChildOrders.Count)
+                            {
+                                Log.Information("{@item}", item);
+                                SendSplitOrderInformation(item);
+                            }
                         }
-                    }
-                });
+                    });
+                }
+                catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
+                {
+                    Log.Error(ex, "Сбой при опросе очереди отправки данных по Mts Premium: {ex}", ex.Message);
+                }
 
                 // Очередь опрашивается раз в 30 секунд
                 Thread.Sleep(TimeSpan.FromSeconds(30));
