@@ -59,14 +59,14 @@ namespace Plugin.ObneDex.App.Workers
 
             // По закрытию заказа отправляем данные в МТС Премиум
             PluginContext.Notifications.OrderChanged
-                .Where(q => q.Entity.Status == OrderStatus.Closed && q.Entity.BillTime.HasValue && _ordersList.Select(s => s.ParentOrder).ToList()
+                .Where(q => q.Entity.Status == OrderStatus.Closed && q.Entity.BillTime.HasValue && _sourceList.Items.Where(o => !o.IsSendPreference).Select(s => s.ParentOrder).ToList()
                     .Contains(q.Entity.Id))
                 .Subscribe((SendOrderInformation))
                 .DisposeWith(_disposables);
 
             // По закрытию дочернего заказа обновляет информацию о нём в очереди
             PluginContext.Notifications.OrderChanged
-                .Where(q => q.Entity.Status == OrderStatus.Closed && q.Entity.BillTime.HasValue && _ordersList.Where(qe => qe.ChildOrders != null)
+                .Where(q => q.Entity.Status == OrderStatus.Closed && q.Entity.BillTime.HasValue && _sourceList.Items.Where(o => !o.IsSendPreference).Where(qe => qe.ChildOrders != null)
                     .SelectMany(s => s.ChildOrders.Select(c => c.ChildOrderId))
                     .ToList().Contains(q.Entity.Id))
                 .Subscribe((UpdateSplitOrder))
@@ -74,7 +74,7 @@ namespace Plugin.ObneDex.App.Workers
 
             // По удалению одного из дочерних заказов удаляет его из передачи информации по МТС Премиум
             PluginContext.Notifications.OrderChanged
-                .Where(q => q.Entity.Status == OrderStatus.Deleted && _ordersList.Where(qe => qe.ChildOrders != null)
+                .Where(q => q.Entity.Status == OrderStatus.Deleted && _sourceList.Items.Where(o => !o.IsSendPreference).Where(qe => qe.ChildOrders != null)
                                                                    .SelectMany(s => s.ChildOrders.Select(c => c.ChildOrderId))
                                                                    .ToList().Contains(q.Entity.Id))
                 .Subscribe((RemoveSplitOrder))
@@ -82,7 +82,7 @@ namespace Plugin.ObneDex.App.Workers
 
             // По удалению родительского заказа удаляет его из очереди передачи информации по МТС Премиум
             PluginContext.Notifications.OrderChanged
-                .Where(q => q.Entity.Status == OrderStatus.Deleted && _ordersList.Select(s => s.ParentOrder).ToList()
+                .Where(q => q.Entity.Status == OrderStatus.Deleted && _sourceList.Items.Where(o => !o.IsSendPreference).Select(s => s.ParentOrder).ToList()
                     .Contains(q.Entity.Id))
                 .Subscribe((RemoveOrder))
                 .DisposeWith(_disposables);
@@ -273,7 +273,7 @@ namespace Plugin.ObneDex.App.Workers
             {
                 try
                 {
-                    _ordersList.ToList().AsParallel().WithDegreeOfParallelism(2).WithCancellation(cancellationToken).ForAll(item =>
+                    _sourceList.Items.Where(o => !o.IsSendPreference).AsParallel().WithDegreeOfParallelism(2).WithCancellation(cancellationToken).ForAll(item =>
                     {
                         if (item.ChildOrders != null)
                         {
