@@ -98,12 +98,9 @@ namespace Plugin.ObneDex.Tests
             {
                 var lastChildren = Enumerable.Range(0, 4).Select(n =>
                 {
-                    var order = n == 0 ? plugin.Order : new Order { Number = 2 + n };
-                    if (n > 0)
-                    {
-                        order.Items.AddRange(plugin.Order.Items);
-                        plugin.Host.Orders.Add(order);
-                    }
+                    var order = new Order { Number = 2 + n };
+                    order.Items.AddRange(plugin.Order.Items);
+                    plugin.Host.Orders.Add(order);
                     plugin.Host.ScanBarcode(order, plugin.PremiumLink);
                     var children = plugin.Host.SplitByCashRegisters(order);
                     var session = plugin.Host.CreateEditSession();
