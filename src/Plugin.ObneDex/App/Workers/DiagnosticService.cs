@@ -94,7 +94,7 @@ namespace Plugin.ObneDex.App.Workers
         private async Task CheckSettingPaymentType()
         {
             List<string> paymentKeys = new List<string>();
-            List<string> namePayments = new List<string>() { "mts_premium_gift".ToLower(), "mts_premium_discount".ToLower() };
+            List<string> namePayments = new List<string>() { Consts.MtsPremiumGiftSystemKey.ToLower(), Consts.MtsPremiumDiscountSystemKey.ToLower() };
 
             PluginContext.Operations.GetPaymentTypes().ToList().ForEach(type =>
             {

@@ -46,7 +46,7 @@ namespace Plugin.ObneDex.App.Extensions.Order
 
             var policyExternal = Policy
                  .Handle<EntityAlreadyInUseException>()
-                .WaitAndRetry(5, item => TimeSpan.FromSeconds(0),
+                .WaitAndRetry(5, item => TimeSpan.Zero,
                     (ex, timeSpan, retryNumber, context) =>
                     {
                         Log.Information("Set external data failed. ErrorType={ErrorType}. ErrorMessage={ErrorMessage}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}.", ex.GetType(), ex.Message, timeSpan, retryNumber);

@@ -69,7 +69,7 @@ namespace Plugin.ObneDex.App.Handlers.IikoIntegration
                         payments
                             .ForEach(payment =>
                             {
-                                if (services.OperationService.GetPaymentSystemKey(payment).ToLower().Contains("mts_premium_discount".ToLower()))
+                                if (services.OperationService.GetPaymentSystemKey(payment).ToLower().Contains(Consts.MtsPremiumDiscountSystemKey.ToLower()))
                                 {
                                     paymentType = payment;
                                     return;
@@ -111,7 +111,7 @@ namespace Plugin.ObneDex.App.Handlers.IikoIntegration
                         .ForEach(payment =>
                         {
                             if (services.OperationService.GetPaymentSystemKey(payment).ToLower()
-                                .Contains("mts_premium_gift".ToLower()))
+                                .Contains(Consts.MtsPremiumGiftSystemKey.ToLower()))
                             {
                                 paymentType = payment;
                             }
@@ -149,7 +149,7 @@ namespace Plugin.ObneDex.App.Handlers.IikoIntegration
                         payments
                             .ForEach(payment =>
                             {
-                                if (services.OperationService.GetPaymentSystemKey(payment).ToLower().Contains("mts_premium_discount".ToLower()))
+                                if (services.OperationService.GetPaymentSystemKey(payment).ToLower().Contains(Consts.MtsPremiumDiscountSystemKey.ToLower()))
                                 {
                                     paymentType = payment;
                                     return;
