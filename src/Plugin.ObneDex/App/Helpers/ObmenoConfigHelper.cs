@@ -14,21 +14,21 @@ namespace Plugin.ObneDex.App.Helpers
 
         public static MtsConfig Load()
         {
-            var obmenoMonitoringConfigPath = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), ObmenoConfigFileName);
+            var configPath = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), ObmenoConfigFileName);
 
             MtsConfig config = MtsConfig.Default;
 
-            if (File.Exists(obmenoMonitoringConfigPath))
+            if (File.Exists(configPath))
             {
-                return File.ReadAllText(obmenoMonitoringConfigPath).FromXml<MtsConfig>();
+                return File.ReadAllText(configPath).FromXml<MtsConfig>();
             }
             else
             {
-                obmenoMonitoringConfigPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), BaseConfigFileName);
+                configPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), BaseConfigFileName);
 
-                if (File.Exists(obmenoMonitoringConfigPath))
+                if (File.Exists(configPath))
                 {
-                    config = File.ReadAllText(obmenoMonitoringConfigPath).FromXml<MtsConfig>();
+                    config = File.ReadAllText(configPath).FromXml<MtsConfig>();
 
                     Save(config);
 

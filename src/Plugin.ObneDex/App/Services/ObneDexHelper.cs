@@ -77,19 +77,19 @@ namespace Plugin.ObneDex.App.Services
                                                         .FirstOrDefault(q => q.Name.ToLower()
                                                                                    .Contains(Consts.NameDiscounts[2].ToLower()));
 
-                            var giftProducts = value.OperationService
+                            var giftProduct = value.OperationService
                                                     .GetAllProducts()
                                                     .FirstOrDefault(q => q.Category != null && discountCategory != null && q.Category.Id == discountCategory.Id);
 
-                            if (giftProducts != null && !value.Order.Items.OfType<Resto.Front.Api.Data.Orders.IOrderProductItem>()
-                                                                          .Any(q => q.Product.Id == giftProducts.Id))
+                            if (giftProduct != null && !value.Order.Items.OfType<Resto.Front.Api.Data.Orders.IOrderProductItem>()
+                                                                          .Any(q => q.Product.Id == giftProduct.Id))
                             {
                                 try
                                 {
                                     var editSession = value.OperationService.CreateEditSession();
                                     var orderVer = value.Order.GetCurrentVersion();
 
-                                    editSession.AddOrderProductItem(1, giftProducts, orderVer, orderVer.Guests.FirstOrDefault(), null);
+                                    editSession.AddOrderProductItem(1, giftProduct, orderVer, orderVer.Guests.FirstOrDefault(), null);
 
                                     value.OperationService.SubmitChanges(PluginContext.Credentials, editSession);
                                 }

@@ -165,9 +165,9 @@ namespace Plugin.ObneDex.App.Workers
 
                 var premium = data.FromJson<OrderExternalData<MtsPremiumDiscountInformation>>().Data;
 
-                var isMtsConphemOrder = changedOrderEntity.Entity.Payments.FirstOrDefault(q => q.Type.DiscountType != null);
+                var premiumPayment = changedOrderEntity.Entity.Payments.FirstOrDefault(q => q.Type.DiscountType != null);
                 
-                if (isMtsConphemOrder != null)
+                if (premiumPayment != null)
                 {
                     var preference = GetPreference(changedOrderEntity.Entity, premium)
                                      ?? throw new ArgumentNullException("preference",
@@ -204,9 +204,9 @@ namespace Plugin.ObneDex.App.Workers
 
                     var childPremium = orderData.FromJson<OrderExternalData<MtsPremiumDiscountInformation>>().Data;
 
-                    var isMtsConphemOrder = order.Payments.FirstOrDefault(q => q.Type.DiscountType != null);
+                    var premiumPayment = order.Payments.FirstOrDefault(q => q.Type.DiscountType != null);
                     
-                    if (isMtsConphemOrder != null)
+                    if (premiumPayment != null)
                     {
                         var childPreference = GetPreference(order, childPremium)
                                               ?? throw new ArgumentNullException("childPreference",
